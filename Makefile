@@ -7,7 +7,7 @@ obj/SMath.Viewer.dll: stubs/SMath.Viewer.cs
 obj/temp.resources: src/Viewer-B/temp.resx obj/SMath.Viewer.dll
 	resgen $< $@
 
-bin/Viewer-B.exe: src/Viewer-B/Program_Main.cs obj/SMath.Viewer.dll obj/temp.resources
+bin/Viewer-B.exe: src/Viewer-B/Program.cs obj/SMath.Viewer.dll obj/temp.resources
 	mkdir -p bin
 	mcs -target:winexe -r:System.Windows.Forms -r:obj/SMath.Viewer.dll -resource:obj/temp.resources,temp.resources -out:$@ $<
 
