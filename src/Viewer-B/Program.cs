@@ -10,7 +10,7 @@ using SMath.Viewer;
 internal class Program
 {
     private static readonly object locker = new object();
-    private static readonly bool compressAssemblies = Boolean.Parse("false");
+    private static readonly bool compressAssemblies = false;
     private static readonly Dictionary<string, Assembly> assemblies = new Dictionary<string, Assembly>();
 
     [STAThread]
@@ -89,8 +89,8 @@ internal class Program
     {
         SMath.Viewer.ViewerStarter.Init(Assembly.GetExecutingAssembly(), compressAssemblies);
 
-        Application.Run(new SMath.Viewer.Viewer(string.Empty, Boolean.Parse("false"),
-            Boolean.Parse("false"), Boolean.Parse("true"), "e1180a3d-b76f-4523-b4c7-efebd799cc16",
+        Application.Run(new SMath.Viewer.Viewer(string.Empty, false,
+            false, true, "e1180a3d-b76f-4523-b4c7-efebd799cc16",
             null
         ));
     }
